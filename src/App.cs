@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace UnicodeToGlyphIndex
+{
+  public partial class App : Application
+  {
+  }
+}
