@@ -129,17 +129,24 @@ namespace UnicodeToGlyphIndex
     {
       DisableUI();
       this.Cursor = Cursors.Wait;
-      string sfamily = comboBox1.SelectedItem.ToString();
-      // The combo items are exactly the dictionary keys, so this lookup cannot miss for a listed
-      // item.
-      CFontInfo cfi = m_dicFontinfo[sfamily];
-      // Kept in a field because SetFont reads its family names.
-      m_typeface = GetGlyphTypeface(cfi);
-      updateGridView(cfi, m_typeface);
-      updateFontInfo(cfi, m_typeface);
-      SetFont();
-      this.Cursor = Cursors.Arrow;
-      EnableUI();
+      try
+      {
+        string sfamily = comboBox1.SelectedItem.ToString();
+        // The combo items are exactly the dictionary keys, so this lookup cannot miss for a listed
+        // item.
+        CFontInfo cfi = m_dicFontinfo[sfamily];
+        // Kept in a field because SetFont reads its family names.
+        m_typeface = GetGlyphTypeface(cfi);
+        updateGridView(cfi, m_typeface);
+        updateFontInfo(cfi, m_typeface);
+        SetFont();
+      }
+      finally
+      {
+        // Runs on failure too, so the window is usable again when the caller shows the error.
+        this.Cursor = Cursors.Arrow;
+        EnableUI();
+      }
     }
     private void DisableUI()
     {
@@ -360,12 +367,13 @@ namespace UnicodeToGlyphIndex
         {
           FontFamily fontFamily = new FontFamily(familyname);
           DataGrid1.FontFamily = fontFamily;
+          rtnbool = true;
         }
         catch(ArgumentException)
         {
           rtnbool = false;
         }
-        // Stops at the first success. A failure leaves rtnbool false, so the loop tries the next
+        // Stops at the first success. A failure sets rtnbool false, so the loop tries the next
         // name.
         if(rtnbool == true) break;
       }

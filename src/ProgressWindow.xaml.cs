@@ -84,6 +84,13 @@ namespace UnicodeToGlyphIndex
             catch(NullReferenceException)
             {
             }
+            // A damaged or unreadable file skips only itself, and the scan goes on.
+            catch(FileFormatException)
+            {
+            }
+            catch(IOException)
+            {
+            }
           }
           if(string.Compare(ext, ".ttc", true) == 0)
           {
@@ -103,6 +110,14 @@ namespace UnicodeToGlyphIndex
                 registFontDic(GetFamilyName(typeface), GetFaceName(typeface), str, true, j);
               }
               catch(NullReferenceException)
+              {
+                continue;
+              }
+              catch(FileFormatException)
+              {
+                continue;
+              }
+              catch(IOException)
               {
                 continue;
               }
@@ -130,9 +145,10 @@ namespace UnicodeToGlyphIndex
       cfi.bttc = false;
       cfi.strpath = fontfile;
       cfi.nttcnum = 0;
-      // Add throws on a duplicate key. The key includes the file name, so two entries clash only
-      // when the same family, face and file name appear twice.
-      m_dicFontinfo.Add(key, cfi);
+      // A duplicate key replaces the earlier entry. The key includes the file name, so two entries
+      // clash only when the same family, face and file name appear twice, as when one file is
+      // installed both system-wide and per-user; the per-user copy is then listed.
+      m_dicFontinfo[key] = cfi;
     }
     private void registFontDic(string familyName, string faceName, string fontfile, bool bTTC, uint nttcnum)
     {
@@ -141,7 +157,7 @@ namespace UnicodeToGlyphIndex
       cfi.bttc = bTTC;
       cfi.strpath = fontfile;
       cfi.nttcnum = nttcnum;
-      m_dicFontinfo.Add(key, cfi);
+      m_dicFontinfo[key] = cfi;
     }
     string GetFontKey(string familyName, string faceName, string fontfile)
     {
