@@ -72,7 +72,7 @@ namespace UnicodeToGlyphIndex
         foreach(var str in lstFontFilePath)
         {
           string ext = Path.GetExtension(str);
-          string filenmae = Path.GetFileName(str);
+          string filename = Path.GetFileName(str);
           // Only .ttf, .otf and .ttc files are loaded. Other files still count toward progress.
           if(string.Compare(ext, ".ttf", true) == 0 || string.Compare(ext, ".otf", true) == 0)
           {
@@ -127,7 +127,7 @@ namespace UnicodeToGlyphIndex
           var info = new CProgressInfo();
           // Integer percentage of files handled. For example, 3 of 200 files gives 1.
           info.percent = i * 100 / lstFontFilePath.Count();
-          info.fontname = filenmae; 
+          info.fontname = filename; 
           progress.Report(info);
         }
       }
