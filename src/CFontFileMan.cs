@@ -73,7 +73,6 @@ namespace UnicodeToGlyphIndex
       m_infs.Seek(0, SeekOrigin.Begin);
       BinaryReader reader = new BinaryReader(m_infs);
       byte[] chartag = { reader.ReadByte(), reader.ReadByte(), reader.ReadByte(), reader.ReadByte() };
-      string version = System.Text.Encoding.ASCII.GetString(chartag);
       // Header fields are big-endian, but BinaryReader reads little-endian, so each value is
       // byte-swapped.
       uint ttcversion = B2L(reader.ReadUInt32());

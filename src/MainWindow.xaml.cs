@@ -360,7 +360,6 @@ namespace UnicodeToGlyphIndex
       bool rtnbool = true;
       foreach(KeyValuePair<System.Globalization.CultureInfo, string> kv in m_typeface.FamilyNames)
       {
-        var lang = kv.Key.ToString();
         var familyname = kv.Value.ToString();
 
         try
